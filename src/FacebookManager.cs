@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine.Events;
 using Facebook.Unity;
 using System;
-using Random = UnityEngine.Random;
 using HttpMethod = Facebook.Unity.HttpMethod;
 
 

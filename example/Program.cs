@@ -1,0 +1,75 @@
+// The start: plays the engine's part (the scene's objects, Awake/Start, frames) and the player's taps,
+// one command a line from standard input.
+using System;
+using System.IO;
+using Facebook.Unity;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+
+public static class Program {
+    public static void Main()
+    {
+        Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "save");
+        Directory.CreateDirectory(Application.persistentDataPath);
+        UnityPurchasing.Catalogue["noads"] = new ProductMetadata("$2.99", "No Ads", "Removes the ads", "USD", 2.99m);
+        UnityPurchasing.Catalogue["coins_small"] = new ProductMetadata("$0.99", "500 Coins", "A bag of coins", "USD", 0.99m);
+        UnityPurchasing.Catalogue["coins_large"] = new ProductMetadata("$4.99", "3000 Coins", "A chest of coins", "USD", 4.99m);
+
+        var facebook = Singleton<FacebookManager>.Instance;
+        var inApps = Singleton<InAppManager>.Instance;
+        var avatarObject = new GameObject("SocialAvatar");
+        avatarObject.SetActive(false);
+        var animator = avatarObject.AddComponent<Animator>();
+        var avatar = avatarObject.AddComponent<UISocialAvatar>();
+        avatar.imgAvatar = avatarObject.AddComponent<Image>();
+        avatar.txtUserName = avatarObject.AddComponent<Text>();
+        avatarObject.SetActive(true);
+        Host.Frame();
+
+        if (!inApps.IsInitialized())
+            Console.WriteLine("> store: not started");
+        else {
+            foreach (eInAppType type in Enum.GetValues(typeof(eInAppType))) {
+                var iap = inApps.GetInApp(type);
+                Console.WriteLine("> in-app: " + iap.Type + ", sku " + iap.sku + ", price " + iap.Price);
+            }
+        }
+
+        string line;
+        while ((line = Console.ReadLine()) != null) {
+            var words = line.Trim().Split(new[] { ' ' }, 2);
+            var arg = words.Length > 1 ? words[1] : null;
+            eInAppType inApp;
+            bool known = Enum.TryParse(arg, true, out inApp) && Enum.IsDefined(typeof(eInAppType), inApp);
+            switch (words[0]) {
+                case "login":
+                    FB.Account = arg;
+                    facebook.Login(success => Console.WriteLine("> login: " + success));
+                    break;
+                case "share":
+                    facebook.SharePost(arg, (success, result) => Console.WriteLine("> share: " + success + ", " + result));
+                    break;
+                case "logout":
+                    facebook.Logout(() => Console.WriteLine("> logout: done"));
+                    break;
+                case "buy" when known:
+                    inApps.BuyProductID(inApp, (success, message) => Console.WriteLine("> buy: " + success + ", " + message));
+                    break;
+                case "restore":
+                    inApps.RestorePurchase(success => Console.WriteLine("> restore: " + success));
+                    break;
+                case "purchased" when known:
+                    Console.WriteLine("> purchased: " + inApps.IsInAppPurchased(inApp));
+                    break;
+                default:
+                    Console.WriteLine("> unknown command: " + line);
+                    break;
+            }
+            Host.Frame();
+            Console.WriteLine("> avatar: " + (animator.state == "Show" ? "shown" : "hidden") + ", name '" + avatar.txtUserName.text
+                + "', picture " + (avatar.imgAvatar.sprite != null ? "yes" : "none"));
+        }
+        Host.Quit();
+    }
+}

@@ -1,0 +1,7 @@
+public class SocialOnLoginEvent {
+    public enum eNetwork {
+        Facebook
+    }
+
+    public eNetwork Network;
+}

@@ -1,0 +1,5 @@
+public enum eInAppType {
+    NoAds,
+    CoinsSmall,
+    CoinsLarge
+}
