@@ -121,6 +121,7 @@ namespace Facebook.Unity {
                 SharedLink = contentURL;
                 SharedTitle = contentTitle;
                 SharedDescription = contentDescription;
+                Debug.Log("FB STAND-IN: Shared: " + contentURL + ", title: " + contentTitle + ", description: " + contentDescription);
                 result = new Result() { RawResult = "{\"postId\":\"" + token.UserId + "_" + (++m_posts) + "\"}" };
             }
 

@@ -79,7 +79,9 @@ public class InAppTests : GameTest {
         Assert.Equal("True: ", Buy(eInAppType.CoinsSmall));
         Assert.Contains("\"CoinPurchaseOrder\":2}", Log.ToString());
 
-        UnityEngine.Object.Destroy(Singleton<DataLoader>.Instance.gameObject);
+        var loader = Singleton<DataLoader>.Instance;
+        UnityEngine.Object.Destroy(loader.gameObject);
+        Assert.NotSame(loader, Singleton<DataLoader>.Instance);
         Assert.Equal(2, Count(eInAppType.CoinsSmall));
     }
 
