@@ -1,6 +1,8 @@
 // The start: plays the engine's part (the scene's objects, Awake/Start, frames) and the player's taps,
 // one command a line from standard input.
 using System;
+using System.Collections.Generic;
+using com.playGenesis.VkUnityPlugin;
 using System.IO;
 using Facebook.Unity;
 using UnityEngine;
@@ -36,6 +38,7 @@ public static class Program {
             }
         }
 
+        List<object> appFriends = null;
         string line;
         while ((line = Console.ReadLine()) != null) {
             var words = line.Trim().Split(new[] { ' ' }, 2);
@@ -62,6 +65,18 @@ public static class Program {
                 case "purchased" when known:
                     Console.WriteLine("> purchased: " + inApps.IsInAppPurchased(inApp));
                     break;
+                case "friends":
+                    appFriends = SocialUtils.VKDeserializeAppFriendsResponse(arg);
+                    Console.WriteLine("> friends: " + (appFriends == null ? "none" : string.Join(", ", appFriends)));
+                    break;
+                case "users":
+                    var users = SocialUtils.VKDeserializeResponse(new VKRequest() { response = arg });
+                    Console.WriteLine("> users: " + (users == null ? "none" : users.Count.ToString()));
+                    foreach (Dictionary<string, object> item in users ?? new List<object>()) {
+                        var user = new VKUser() { photo_50 = Field(item, "photo_50"), photo_100 = Field(item, "photo_100"), photo_200 = Field(item, "photo_200"), photo_200_orig = Field(item, "photo_200_orig") };
+                        Console.WriteLine("> user: " + item["id"] + ", plays " + (appFriends != null && SocialUtils.InList(appFriends, (long)item["id"])) + ", photo '" + SocialUtils.VKGetUserUrl(user) + "'");
+                    }
+                    break;
                 default:
                     Console.WriteLine("> unknown command: " + line);
                     break;
@@ -71,5 +86,11 @@ public static class Program {
                 + "', picture " + (avatar.imgAvatar.sprite != null ? "yes" : "none"));
         }
         Host.Quit();
+    }
+
+    private static string Field(Dictionary<string, object> item, string key)
+    {
+        object value;
+        return item.TryGetValue(key, out value) ? value as string : null;
     }
 }

@@ -73,7 +73,7 @@ namespace Facebook.Unity {
         private static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             if (string.IsNullOrEmpty(Account)) {
-                callback(new Result() { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+                callback(new Result() { Cancelled = true });
                 return;
             }
 
@@ -87,7 +87,7 @@ namespace Facebook.Unity {
             }
             token.Permissions = token.Permissions.Union(permissions).ToList();
             AccessToken.CurrentAccessToken = token;
-            callback(new Result() { RawResult = "{\"user_id\":\"" + token.UserId + "\"}" });
+            callback(new Result());
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
