@@ -262,6 +262,9 @@ public class FacebookManager : Singleton<FacebookManager> {
                         Network = SocialOnLoginEvent.eNetwork.Facebook
                     });
                 }
+                else if (callback != null) {
+                    callback(false, result.Error);
+                }
             });
         }
         else {

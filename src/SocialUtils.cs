@@ -30,7 +30,7 @@ public class SocialUtils
     {
         for (int i = 0; i < list.Count; i++)
         {
-            int cur = Convert.ToInt32(list[i]);
+            Int64 cur = Convert.ToInt64(list[i]);
             if (cur == id)
                 return true;
         }

@@ -118,11 +118,11 @@ public class FacebookTests : GameTest {
     [Fact]
     public void SharePostWithNoAccountSharesNothing()
     {
-        bool called = false;
+        bool? shared = null;
 
-        m_facebook.SharePost("Hello", (success, result) => called = true);
+        m_facebook.SharePost("Hello", (success, result) => shared = success);
 
-        Assert.False(called);
+        Assert.False(shared);
         Assert.False(m_facebook.IsLoggedIn);
         Assert.Null(FB.SharedLink);
     }
