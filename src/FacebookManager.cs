@@ -250,7 +250,7 @@ public class FacebookManager : Singleton<FacebookManager> {
     public void SharePost(string message, UnityAction<bool, string> callback)
     {
         Debug.Log("FB Share Post Start!");
-        if (Facebook.Unity.AccessToken.CurrentAccessToken == null || (Facebook.Unity.AccessToken.CurrentAccessToken != null && !Facebook.Unity.AccessToken.CurrentAccessToken.Permissions.Contains(m_publishPermissions[0])))
+        if (Facebook.Unity.AccessToken.CurrentAccessToken == null || !Facebook.Unity.AccessToken.CurrentAccessToken.Permissions.Contains(m_publishPermissions[0]))
         {
             FB.LogInWithPublishPermissions(m_publishPermissions, result => 
             {
@@ -283,12 +283,11 @@ public class FacebookManager : Singleton<FacebookManager> {
 
         Debug.Log("FACEBOOK: Share Post!");
 
-        string title = message;
-        string description = Localizator.Get("fb_share_post_title");
+        string title = Localizator.Get("fb_share_post_title");
         Uri uri = new Uri(Singleton<DataLoader>.Instance.GarlevanData.StoreAppURL);
 
 
-        FB.ShareLink(contentURL: uri, contentTitle: description, contentDescription: title, callback: result => {
+        FB.ShareLink(contentURL: uri, contentTitle: title, contentDescription: message, callback: result => {
             if (result == null) {
                 if (callback != null) {
                     callback(false, "Facebook Share Error: result is null!");
