@@ -61,8 +61,7 @@ public class SocialUtils
             return null;
         }
 
-        var list = (List<object>)response["items"];
-        return list;
+        return (List<object>)response["items"];
     }
 
     //десериализация ответа VK API: список пользователей с приложением
